@@ -3,6 +3,7 @@ namespace zallarel
     using System;
     using System.ComponentModel;
     using System.Data;
+    using System.Configuration;
     using System.Data.Common;
     using System.Data.SqlClient;
     using System.Drawing;
@@ -266,7 +267,7 @@ namespace zallarel
             this.label3.Size = new Size(0x27, 13);
             this.label3.TabIndex = 0x12;
             this.label3.Text = "کد کالا";
-            this.sqlConnection1.ConnectionString = "Data Source=.\\SQLEXPRESS;AttachDbFilename=|DataDirectory|\\velrolor_Data.MDF;Integrated Security=True;User Instance=True";
+            this.sqlConnection1.ConnectionString = ConfigurationManager.ConnectionStrings["velrolor_Data"].ConnectionString;
             this.sqlConnection1.FireInfoMessageEventOnUserErrors = false;
             this.comboBox1.DisplayMember = "type.name";
             this.comboBox1.FormattingEnabled = true;
