@@ -93,7 +93,9 @@ namespace zallarel
                 this.dataGridView1.DataSource = ds;
                 this.dataGridView1.DataMember = "a";
                 this.txtname.Text = this.txtsize.Text = this.txtgheymat.Text = "";
-                // Index -1 clears the type choice, so the next insert needs a fresh pick.
+                // Index -1 clears the type choice, so the next insert needs a fresh pick. It is set
+                // twice, as the bound list moves the combo back to its first row on the first set.
+                this.comboBox1.SelectedIndex = -1;
                 this.comboBox1.SelectedIndex = -1;
             }
         }
@@ -144,6 +146,12 @@ namespace zallarel
 
             this.dataGridView1.DataSource = ds;
             this.dataGridView1.DataMember = "a";
+
+            // The types get a DataSet of their own, filled before the combo is bound so the first is chosen.
+            DataSet types = new DataSet();
+            this.sqlDAkalatype.Fill(types);
+            this.typeBindingSource.DataSource = types;
+            this.comboBox1.DataSource = this.typeBindingSource;
         }
 
         private void InitializeComponent()
@@ -179,6 +187,8 @@ namespace zallarel
             ((ISupportInitialize) this.dataGridView1).BeginInit();
             ((ISupportInitialize) this.typeBindingSource).BeginInit();
             base.SuspendLayout();
+            // The grid only shows the list, and an empty new row would start an edit as it is refilled.
+            this.dataGridView1.AllowUserToAddRows = false;
             this.dataGridView1.BackgroundColor = SystemColors.ActiveCaptionText;
             this.dataGridView1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dataGridView1.Columns.AddRange(new DataGridViewColumn[] { this.Column1, this.name, this.Column2, this.Column3, this.Column4 });
@@ -269,13 +279,13 @@ namespace zallarel
             this.label3.Text = "کد کالا";
             this.sqlConnection1.ConnectionString = ConfigurationManager.ConnectionStrings["velrolor_Data"].ConnectionString;
             this.sqlConnection1.FireInfoMessageEventOnUserErrors = false;
-            this.comboBox1.DisplayMember = "type.name";
+            this.comboBox1.DisplayMember = "name";
             this.comboBox1.FormattingEnabled = true;
             this.comboBox1.Location = new Point(0x154, 0x1a);
             this.comboBox1.Name = "comboBox1";
             this.comboBox1.Size = new Size(100, 0x15);
             this.comboBox1.TabIndex = 0x16;
-            this.comboBox1.ValueMember = "type.typeid";
+            this.comboBox1.ValueMember = "typeid";
             this.typeBindingSource.DataMember = "type";
             this.sqlSelectCommand1.CommandText = "SELECT     name, typeid\r\nFROM         type";
             this.sqlSelectCommand1.Connection = this.sqlConnection1;
@@ -342,9 +352,9 @@ namespace zallarel
 
         private void textBox1_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // Only characters from '0' through '<' in char order get through: the digits plus the
-            // three characters after '9'. Everything else, control keys included, is suppressed.
-            if ((e.KeyChar < '0') || (e.KeyChar > '<'))
+            // Only the digits '0' through '9' get through. Everything else, control keys included,
+            // is suppressed.
+            if ((e.KeyChar < '0') || (e.KeyChar > '9'))
             {
                 e.Handled = true;
             }
@@ -358,7 +368,7 @@ namespace zallarel
 
         private void txthazf_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if ((e.KeyChar < '0') || (e.KeyChar > '<'))
+            if ((e.KeyChar < '0') || (e.KeyChar > '9'))
             {
                 e.Handled = true;
             }
@@ -366,9 +376,9 @@ namespace zallarel
 
         private void txtname_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // This is the reverse of the numeric boxes: characters from '0' through '<' are
-            // blocked in the name.
-            if ((e.KeyChar >= '0') && (e.KeyChar <= '<'))
+            // This is the reverse of the numeric boxes: the digits '0' through '9' are blocked in
+            // the name.
+            if ((e.KeyChar >= '0') && (e.KeyChar <= '9'))
             {
                 e.Handled = true;
             }
@@ -376,7 +386,7 @@ namespace zallarel
 
         private void txtsize_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if ((e.KeyChar < '0') || (e.KeyChar > '<'))
+            if ((e.KeyChar < '0') || (e.KeyChar > '9'))
             {
                 e.Handled = true;
             }

@@ -7,6 +7,7 @@ namespace zallarel.Tests
     using System.IO;
     using System.Linq;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Threading;
     using System.Windows.Forms;
@@ -94,6 +95,128 @@ namespace zallarel.Tests
             using (var form = Open())
             {
                 Assert.Contains($"{id}|kot|1500|کفش|42", Grid(form));
+            }
+        }
+
+        [Fact]
+        public void TypeComboOffersTheTypesAndChoosesTheFirst()
+        {
+            using (var form = Open())
+            {
+                var combo = Control<ComboBox>(form, "comboBox1");
+                Assert.Equal(Sql("select count(*) from type"), (long)combo.Items.Count);
+                Assert.Equal(0, combo.SelectedIndex);
+                Assert.Equal("پوشاک", combo.Text);
+                Assert.Equal("1", combo.SelectedValue.ToString());
+            }
+        }
+
+        [Fact]
+        public void InsertStoresTheGoodShowsItAndEmptiesTheBoxes()
+        {
+            using (var form = Open())
+            {
+                Control<ComboBox>(form, "comboBox1").SelectedIndex = 2;
+                Control<TextBox>(form, "txtname").Text = "yakhchal";
+                Control<TextBox>(form, "txtsize").Text = "180";
+                Control<TextBox>(form, "txtgheymat").Text = "25000";
+                Control<Button>(form, "button2").PerformClick();
+                var id = Sql("select kalaid from kala where name=@p0 and kalasize=180 and gheymat=25000 and type=3", "yakhchal");
+                Assert.Contains($"{id}|yakhchal|25000|لوازم خانگی|180", Grid(form));
+                Assert.Equal("", Control<TextBox>(form, "txtname").Text + Control<TextBox>(form, "txtsize").Text + Control<TextBox>(form, "txtgheymat").Text);
+                Assert.Equal(-1, Control<ComboBox>(form, "comboBox1").SelectedIndex);
+            }
+        }
+
+        [Fact]
+        public void InsertWithAFieldLeftEmptyShowsTheMessageAndStoresNothing()
+        {
+            using (var form = Open())
+            {
+                Control<TextBox>(form, "txtname").Text = "nime";
+                Control<TextBox>(form, "txtgheymat").Text = "10";
+                string shown = null;
+                using (var timer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true })
+                {
+                    // Reads and closes the message box that the click opens.
+                    timer.Tick += (s, e) =>
+                    {
+                        var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
+                        if (box != null && shown == null)
+                        {
+                            shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                            box.Close();
+                        }
+                    };
+                    Control<Button>(form, "button2").PerformClick();
+                }
+                Assert.Equal("اطلاعات ورودی کامل نیست", shown);
+                Assert.Equal(0L, Sql("select count(*) from kala where name=@p0", "nime"));
+            }
+        }
+
+        [Fact]
+        public void DeleteRemovesTheGoodWithThatCodeAndAnUnknownCodeNothing()
+        {
+            var id = Sql("insert into kala(name,kalasize,gheymat,type) values(@p0,@p1,@p2,@p3); select max(kalaid) from kala", "miz", 3, 700, 3);
+            using (var form = Open())
+            {
+                Control<TextBox>(form, "txthazf").Text = id.ToString();
+                Control<Button>(form, "button3").PerformClick();
+                Assert.Equal(0L, Sql("select count(*) from kala where kalaid=@p0", id));
+                Assert.DoesNotContain(Grid(form), r => r.StartsWith(id + "|"));
+
+                var count = Sql("select count(*) from kala");
+                Control<TextBox>(form, "txthazf").Text = "999999";
+                Control<Button>(form, "button3").PerformClick();
+                Assert.Equal(count, Sql("select count(*) from kala"));
+                Assert.Equal(count, (long)Grid(form).Length);
+            }
+        }
+
+        [Fact]
+        public void ExitClosesTheForm()
+        {
+            var form = Open();
+            Control<Button>(form, "button1").PerformClick();
+            Assert.True(form.IsDisposed);
+        }
+
+        /// <summary>Types a key into the box through the KeyPress handlers the form joined to it; true when it is stopped.</summary>
+        private static bool Stopped(Control box, char key)
+        {
+            var e = new KeyPressEventArgs(key);
+            typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { e });
+            return e.Handled;
+        }
+
+        [Fact]
+        public void NumberBoxesTakeOnlyDigitsAndTheNameBoxNoDigits()
+        {
+            using (var form = Open())
+            {
+                foreach (var name in new[] { "txtgheymat", "txtsize", "txthazf" })
+                {
+                    var box = Control<TextBox>(form, name);
+                    Assert.False(Stopped(box, '7'), name);
+                    Assert.True(Stopped(box, 'a'), name);
+                    Assert.True(Stopped(box, ':'), name);
+                }
+                var txtname = Control<TextBox>(form, "txtname");
+                Assert.True(Stopped(txtname, '7'));
+                Assert.False(Stopped(txtname, 'a'));
+                Assert.False(Stopped(txtname, ':'));
+            }
+        }
+
+        [Fact]
+        public void EnterInThePriceBoxMovesToTheSizeBox()
+        {
+            using (var form = Open())
+            {
+                Control<TextBox>(form, "txtgheymat").Focus();
+                Assert.True(Stopped(Control<TextBox>(form, "txtgheymat"), '\r'));
+                Assert.True(Control<TextBox>(form, "txtsize").Focused);
             }
         }
     }
