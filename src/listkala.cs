@@ -2,8 +2,8 @@ namespace zallarel
 {
     using System;
     using System.ComponentModel;
-    using System.Data;
     using System.Configuration;
+    using System.Data;
     using System.Data.Common;
     using System.Data.SqlClient;
     using System.Drawing;
