@@ -84,7 +84,7 @@ namespace zallarel.Tests
         private static string[] Grid(Form form)
         {
             var grid = Control<DataGridView>(form, "dataGridView1");
-            return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => string.Join("|",
+            return grid.Rows.Cast<DataGridViewRow>().Select(r => string.Join("|",
                 new[] { "kalaid", "name", "gheymat", "type", "kalasize" }.Select(p => r.Cells[grid.Columns.Cast<DataGridViewColumn>().First(c => c.DataPropertyName == p).Index].Value))).ToArray();
         }
 
