@@ -102,7 +102,7 @@ static class Tds
         byte done = (byte)(rpc ? 0xFF : 0xFD);
         try
         {
-            var cmd = new SqliteCommand(sql, conn);
+            using var cmd = new SqliteCommand(sql, conn);
             cmd.Parameters.AddRange(values);
             using var r = cmd.ExecuteReader();
             do
