@@ -64,9 +64,8 @@ namespace zallarel
         {
             SqlDataAdapter adapter = new SqlDataAdapter("", this.sqlConnection1);
             cmd.Connection = this.sqlConnection1;
-            // Only emptiness is checked. The combo must still hold a selection whose value parses
-            // as an int, or the type parameter below throws.
-            if (((this.txtname.Text == "") || (this.txtsize.Text == "")) || (this.txtgheymat.Text == ""))
+            // Only emptiness is checked, of the three boxes and of the type choice.
+            if ((((this.txtname.Text == "") || (this.txtsize.Text == "")) || (this.txtgheymat.Text == "")) || (this.comboBox1.SelectedValue == null))
             {
                 MessageBox.Show("اطلاعات ورودی کامل نیست");
             }
@@ -79,11 +78,17 @@ namespace zallarel
                 cmd.Parameters.AddWithValue("@gheymat", this.txtgheymat.Text);
                 cmd.Parameters.AddWithValue("@type", int.Parse(this.comboBox1.SelectedValue.ToString()));
                 cmd.CommandText = this.s;
-                // The connection is closed again before Fill, which opens and closes it on its own
-                // when it finds it closed.
+                // The connection is closed again, also when the insert throws, so the next Open works;
+                // Fill then opens and closes it on its own when it finds it closed.
                 this.sqlConnection1.Open();
-                cmd.ExecuteNonQuery();
-                this.sqlConnection1.Close();
+                try
+                {
+                    cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    this.sqlConnection1.Close();
+                }
                 // Fill adds rows into the existing table "a", so clearing first keeps rows from
                 // repeating after each refresh.
                 ds.Clear();
@@ -102,7 +107,6 @@ namespace zallarel
 
         private void button3_Click(object sender, EventArgs e)
         {
-            ds.Clear();
             SqlDataAdapter adapter = new SqlDataAdapter("", this.sqlConnection1);
             this.s = "delete from kala where kalaid =@kalaid";
             cmd.Connection = this.sqlConnection1;
@@ -111,8 +115,15 @@ namespace zallarel
             cmd.Parameters.AddWithValue("@kalaid", this.txthazf.Text);
             cmd.CommandText = this.s;
             this.sqlConnection1.Open();
-            cmd.ExecuteNonQuery();
-            this.sqlConnection1.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.sqlConnection1.Close();
+            }
+            ds.Clear();
             this.s = "Select kala.kalaid,kala.name,kala.kalasize,kala.gheymat,type.name as type From kala,type where kala.type=type.typeid";
             adapter.SelectCommand.CommandText = this.s;
             adapter.Fill(ds, "a");
@@ -352,9 +363,9 @@ namespace zallarel
 
         private void textBox1_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // Only the digits '0' through '9' get through. Everything else, control keys included,
-            // is suppressed.
-            if ((e.KeyChar < '0') || (e.KeyChar > '9'))
+            // Only the digits '0' through '9' and Backspace get through. Everything else, the other
+            // control keys included, is suppressed.
+            if (((e.KeyChar < '0') || (e.KeyChar > '9')) && (e.KeyChar != '\b'))
             {
                 e.Handled = true;
             }
@@ -368,7 +379,7 @@ namespace zallarel
 
         private void txthazf_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if ((e.KeyChar < '0') || (e.KeyChar > '9'))
+            if (((e.KeyChar < '0') || (e.KeyChar > '9')) && (e.KeyChar != '\b'))
             {
                 e.Handled = true;
             }
@@ -386,7 +397,7 @@ namespace zallarel
 
         private void txtsize_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if ((e.KeyChar < '0') || (e.KeyChar > '9'))
+            if (((e.KeyChar < '0') || (e.KeyChar > '9')) && (e.KeyChar != '\b'))
             {
                 e.Handled = true;
             }

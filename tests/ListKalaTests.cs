@@ -116,6 +116,12 @@ namespace zallarel.Tests
         {
             using (var form = Open())
             {
+                // A price beyond int is refused, and the form's connection is closed again for the next insert.
+                Control<TextBox>(form, "txtname").Text = "gran";
+                Control<TextBox>(form, "txtsize").Text = "1";
+                Control<TextBox>(form, "txtgheymat").Text = "99999999999";
+                Assert.Throws<SqlException>(() => Control<Button>(form, "button2").PerformClick());
+
                 Control<ComboBox>(form, "comboBox1").SelectedIndex = 2;
                 Control<TextBox>(form, "txtname").Text = "yakhchal";
                 Control<TextBox>(form, "txtsize").Text = "180";
@@ -128,30 +134,44 @@ namespace zallarel.Tests
             }
         }
 
+        /// <summary>Clicks the insert button and reads and closes the message box that the click opens.</summary>
+        private static string InsertShowing(Form form)
+        {
+            string shown = null;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
+                    if (box != null && shown == null)
+                    {
+                        shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                        box.Close();
+                    }
+                };
+                Control<Button>(form, "button2").PerformClick();
+            }
+            return shown;
+        }
+
         [Fact]
-        public void InsertWithAFieldLeftEmptyShowsTheMessageAndStoresNothing()
+        public void InsertWithAFieldLeftEmptyOrNoTypeShowsTheMessageAndStoresNothing()
         {
             using (var form = Open())
             {
                 Control<TextBox>(form, "txtname").Text = "nime";
                 Control<TextBox>(form, "txtgheymat").Text = "10";
-                string shown = null;
-                using (var timer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true })
-                {
-                    // Reads and closes the message box that the click opens.
-                    timer.Tick += (s, e) =>
-                    {
-                        var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
-                        if (box != null && shown == null)
-                        {
-                            shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                            box.Close();
-                        }
-                    };
-                    Control<Button>(form, "button2").PerformClick();
-                }
-                Assert.Equal("اطلاعات ورودی کامل نیست", shown);
+                Assert.Equal("اطلاعات ورودی کامل نیست", InsertShowing(form));
                 Assert.Equal(0L, Sql("select count(*) from kala where name=@p0", "nime"));
+
+                // An insert clears the type choice; the next one without a fresh pick is as incomplete.
+                Control<TextBox>(form, "txtsize").Text = "1";
+                Control<Button>(form, "button2").PerformClick();
+                Control<TextBox>(form, "txtname").Text = "bitype";
+                Control<TextBox>(form, "txtsize").Text = "1";
+                Control<TextBox>(form, "txtgheymat").Text = "10";
+                Assert.Equal("اطلاعات ورودی کامل نیست", InsertShowing(form));
+                Assert.Equal(0L, Sql("select count(*) from kala where name=@p0", "bitype"));
             }
         }
 
@@ -191,7 +211,7 @@ namespace zallarel.Tests
         }
 
         [Fact]
-        public void NumberBoxesTakeOnlyDigitsAndTheNameBoxNoDigits()
+        public void NumberBoxesTakeOnlyDigitsAndBackspaceAndTheNameBoxNoDigits()
         {
             using (var form = Open())
             {
@@ -201,6 +221,7 @@ namespace zallarel.Tests
                     Assert.False(Stopped(box, '7'), name);
                     Assert.True(Stopped(box, 'a'), name);
                     Assert.True(Stopped(box, ':'), name);
+                    Assert.False(Stopped(box, '\b'), name);
                 }
                 var txtname = Control<TextBox>(form, "txtname");
                 Assert.True(Stopped(txtname, '7'));
