@@ -147,7 +147,7 @@ namespace zallarel
         /// <summary>
         /// Loads the joined goods and type rows into table "a" for the grid.
         /// </summary>
-        private void Form2_Load(object sender, EventArgs e)
+        private void listkala_Load(object sender, EventArgs e)
         {
             ds.Clear();
             SqlDataAdapter adapter = new SqlDataAdapter("", this.sqlConnection1);
@@ -233,7 +233,7 @@ namespace zallarel
             this.txtgheymat.Name = "txtgheymat";
             this.txtgheymat.Size = new Size(100, 20);
             this.txtgheymat.TabIndex = 0;
-            this.txtgheymat.KeyPress += new KeyPressEventHandler(this.textBox1_KeyPress);
+            this.txtgheymat.KeyPress += new KeyPressEventHandler(this.txtgheymat_KeyPress);
             this.txtname.Location = new Point(340, 0x7d);
             this.txtname.Name = "txtname";
             this.txtname.Size = new Size(100, 20);
@@ -350,7 +350,7 @@ namespace zallarel
             base.Name = "listkala";
             this.RightToLeft = RightToLeft.Yes;
             this.Text = "لیست کالا";
-            base.Load += new EventHandler(this.Form2_Load);
+            base.Load += new EventHandler(this.listkala_Load);
             ((ISupportInitialize) this.dataGridView1).EndInit();
             ((ISupportInitialize) this.typeBindingSource).EndInit();
             base.ResumeLayout(false);
@@ -361,7 +361,7 @@ namespace zallarel
         {
         }
 
-        private void textBox1_KeyPress(object sender, KeyPressEventArgs e)
+        private void txtgheymat_KeyPress(object sender, KeyPressEventArgs e)
         {
             // Only the digits '0' through '9' and Backspace get through. Everything else, the other
             // control keys included, is suppressed.
